@@ -30,11 +30,11 @@ namespace ReadWriteLINKSHIP
                                 kakikomikekka[i] = false;
                             }
                         }
-                        // Whatever the comparison sets just above, this line and the one after the
-                        // if overwrite it, so every entry comes back false.
+                    }
+                    else
+                    {
                         kakikomikekka[i] = false;
                     }
-                    kakikomikekka[i] = false;
                 }
                 return kakikomikekka;
         }
@@ -51,9 +51,7 @@ namespace ReadWriteLINKSHIP
 
             for (int i = 0; i < data.Count; i++)
             {
-                // Stops one row short of stdta.Count, so the last row of stdta never gets a mark
-                // and stays null in syougou.
-                for (int j = 0; j < stdta.Count - 1; j++)
+                for (int j = 0; j < stdta.Count; j++)
                 {
                     int std;
                     int inop = 0;
@@ -94,7 +92,7 @@ namespace ReadWriteLINKSHIP
             }
             // A column is "○" only when no set marked it, which is why this pass runs after every
             // set has been compared.
-            for (int i = 0; i < stdta.Count - 1; i++)
+            for (int i = 0; i < stdta.Count; i++)
             {
                 if (syougou[i] == null)
                 {

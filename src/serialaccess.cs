@@ -156,9 +156,9 @@ namespace ReadWriteLINKSHIP
             for (int i = 0; i < settingdata.GetLength(0); i++)
             {
                 int a;
-                // Because this is ||, any row whose column 1 is a number is written even when
-                // column 0 is not "True". wpset2 uses && instead.
-                if (int.TryParse(settingdata[i, 1], out a)|| settingdata[i, 0] == "True")
+                // Only a row whose column 1 is a number and whose column 0 is "True" is written,
+                // as in wpset2.
+                if (int.TryParse(settingdata[i, 1], out a)&& settingdata[i, 0] == "True")
                 {
                     //モードを設定する
                     serialPort1.Write(commanddata[4] + settingdata[i, 1] + "," + settingdata[i, 2] + "\r\n");
