@@ -22,7 +22,7 @@ namespace ReadWriteLINKSHIP
         public static List<string[]> setdata(string adress)
         {
             List<string[]> initdata = new List<string[]>();
-            TextFieldParser initParser = new TextFieldParser(adress, Encoding.GetEncoding("Shift_JIS"))
+            using TextFieldParser initParser = new TextFieldParser(adress, Encoding.GetEncoding("Shift_JIS"))
             {
                 TextFieldType = FieldType.Delimited
             };
@@ -37,7 +37,7 @@ namespace ReadWriteLINKSHIP
         public string[] seteidata(string adress)
         {
             List<string> eidata = new List<string>();
-            TextFieldParser initParser = new TextFieldParser(adress, Encoding.GetEncoding("Shift_JIS"))
+            using TextFieldParser initParser = new TextFieldParser(adress, Encoding.GetEncoding("Shift_JIS"))
             {
                 TextFieldType = FieldType.Delimited
             };
@@ -62,7 +62,7 @@ namespace ReadWriteLINKSHIP
         /// </summary>
         public static string commentget(string setdir, out string serialno)
         {
-            TextFieldParser commentParser = new TextFieldParser(setdir, Encoding.GetEncoding("Shift_JIS"))
+            using TextFieldParser commentParser = new TextFieldParser(setdir, Encoding.GetEncoding("Shift_JIS"))
             {
                 TextFieldType = FieldType.Delimited
             };
@@ -90,7 +90,7 @@ namespace ReadWriteLINKSHIP
         /// </summary>
         public static bool katashikicheck(string setdir, string modelname, ref string filemodelname)
         {
-            TextFieldParser commentParser = new TextFieldParser(setdir, Encoding.GetEncoding("Shift_JIS"))
+            using TextFieldParser commentParser = new TextFieldParser(setdir, Encoding.GetEncoding("Shift_JIS"))
             {
                 TextFieldType = FieldType.Delimited
             };
@@ -98,11 +98,10 @@ namespace ReadWriteLINKSHIP
             string[] row = commentParser.ReadFields();
             row = commentParser.ReadFields();
             Thread.Sleep(100);
-            // This runs outside the try, so a short or missing second row throws to the caller
-            // instead of being caught below.
-            filemodelname = row[2];
+            // A short or missing second row is caught below and gives false.
             try
             {
+                filemodelname = row[2];
                 if (row[2] == modelname)
                 {
                     return true;
@@ -120,7 +119,7 @@ namespace ReadWriteLINKSHIP
         }
         public static string[] initdataget(string adress)
         {
-            TextFieldParser commentParser = new TextFieldParser(adress, Encoding.GetEncoding("Shift_JIS"))
+            using TextFieldParser commentParser = new TextFieldParser(adress, Encoding.GetEncoding("Shift_JIS"))
             {
                 TextFieldType = FieldType.Delimited
             };
@@ -144,7 +143,7 @@ namespace ReadWriteLINKSHIP
             //ファイルのパス
             adress = Path.Combine(adress, "command.csv");
             //TextFieldParserオブジェクトを取得する
-            TextFieldParser parser = new TextFieldParser(adress, Encoding.GetEncoding("Shift_JIS"))
+            using TextFieldParser parser = new TextFieldParser(adress, Encoding.GetEncoding("Shift_JIS"))
             {
                 TextFieldType = FieldType.Delimited
             };
@@ -167,7 +166,7 @@ namespace ReadWriteLINKSHIP
             //ファイルのパス
             adress = Path.Combine(adress, "speed.csv");
             //TextFieldParserオブジェクトを取得する
-            TextFieldParser parser = new TextFieldParser(adress, Encoding.GetEncoding("Shift_JIS"))
+            using TextFieldParser parser = new TextFieldParser(adress, Encoding.GetEncoding("Shift_JIS"))
             {
                 TextFieldType = FieldType.Delimited
             };

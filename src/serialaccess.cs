@@ -271,7 +271,7 @@ namespace ReadWriteLINKSHIP
             return result;
         }
         /// <summary>
-        /// Unlike wpset, command 0 is sent without a line ending. Each row is written and then read
+        /// Each row is written and then read
         /// twice, and it counts only if both reads agree and match the value. A whole cycle is
         /// tried up to four times.
         /// </summary>
@@ -282,7 +282,7 @@ namespace ReadWriteLINKSHIP
             serialPort1 = spport(port, speed, commanddata);
             serialPort1.Open();
 
-            serialPort1.Write(commanddata[0]);
+            serialPort1.Write(commanddata[0] + "\r\n");
             Thread.Sleep(100);
             serialPort1.ReadExisting();
             //シリアルナンバーを取得
@@ -428,7 +428,7 @@ namespace ReadWriteLINKSHIP
             SerialPort serialPort1 = new SerialPort();
             serialPort1 = spport(port, speed, commanddata);
             serialPort1.Open();
-            serialPort1.Write(commanddata[0]);
+            serialPort1.Write(commanddata[0] + "\r\n");
             Thread.Sleep(100);
             // The reply to command 0 is only cleared from the buffer. The next read overwrites
             // serialno.

@@ -128,6 +128,9 @@ namespace ReadWriteLINKSHIP
             Assert.Equal(new[] { "NG 型式:B200" }, jikkou(1, "write", "kaku.csv"));
             // 機器は何も書き込まれていない
             Assert.Equal(new[] { "0042", "1,0" }, jikkou(0, "read", "kaku.csv"));
+            // 2行目に型式の列がないファイルも NG
+            File.WriteAllText(Path.Combine(folder, "mijikai.csv"), "*,試験\r\n*,型式\r\n", Encoding.GetEncoding("Shift_JIS"));
+            Assert.Equal(new[] { "NG 型式:" }, jikkou(1, "write", "mijikai.csv"));
         }
 
         [Fact]
