@@ -142,8 +142,7 @@ namespace ReadWriteLINKSHIP
         public static bool[] wpset(string port, string speed, string[] commanddata, string[,] settingdata,bool ver, out string serialno)
         {
             bool[] result = new bool[settingdata.GetLength(0)];
-            SerialPort serialPort1 = new SerialPort();
-            serialPort1 = spport(port, speed, commanddata);
+            SerialPort serialPort1 = spport(port, speed, commanddata);
             serialPort1.Open();
 
             serialPort1.Write(commanddata[0] + "\r\n");
@@ -278,8 +277,7 @@ namespace ReadWriteLINKSHIP
         public static bool[] wpset2(string port, string speed, string[] commanddata, string[,] settingdata, bool ver, out string serialno)
         {
             bool[] result = new bool[settingdata.GetLength(0)];
-            SerialPort serialPort1 = new SerialPort();
-            serialPort1 = spport(port, speed, commanddata);
+            SerialPort serialPort1 = spport(port, speed, commanddata);
             serialPort1.Open();
 
             serialPort1.Write(commanddata[0] + "\r\n");
@@ -334,17 +332,16 @@ namespace ReadWriteLINKSHIP
                         }
                         else
                         {
-                            // A decimal compare makes "1.50" equal "1.5". The names are swapped,
-                            // but that does not matter because only equality is checked.
+                            // A decimal compare makes "1.50" equal "1.5".
                             if (decimal.TryParse(settingdata[i, 2], out setd) && decimal.TryParse(str1, out refd))
                             {
-                                sref = setd.ToString();
-                                sset = refd.ToString();
+                                sset = setd.ToString();
+                                sref = refd.ToString();
                             }
                             else
                             {
-                                sref = settingdata[i, 2];
-                                sset = str1;
+                                sset = settingdata[i, 2];
+                                sref = str1;
                             }
                         }
                     } while ((sref != sset) && rtrcount < 4);
@@ -369,8 +366,7 @@ namespace ReadWriteLINKSHIP
         public static string[] rpset(string port, string speed, string[] commanddata, string[,] settingdata)
         {
             string[] result = new string[settingdata.GetLength(0)];
-            SerialPort serialPort1 = new SerialPort();
-            serialPort1 = spport(port, speed, commanddata);
+            SerialPort serialPort1 = spport(port, speed, commanddata);
             serialPort1.Open();
             serialPort1.Write(commanddata[0] + "\r\n");
             Thread.Sleep(100);
@@ -425,14 +421,11 @@ namespace ReadWriteLINKSHIP
         public static string[] rpset(string port, string speed, string[] commanddata, string[,] settingdata, out string serialno)
         {
             string[] result = new string[settingdata.GetLength(0)];
-            SerialPort serialPort1 = new SerialPort();
-            serialPort1 = spport(port, speed, commanddata);
+            SerialPort serialPort1 = spport(port, speed, commanddata);
             serialPort1.Open();
             serialPort1.Write(commanddata[0] + "\r\n");
             Thread.Sleep(100);
-            // The reply to command 0 is only cleared from the buffer. The next read overwrites
-            // serialno.
-            serialno = serialPort1.ReadExisting();
+            serialPort1.ReadExisting();
             serialPort1.Write(commanddata[8] + "\r\n");
             Thread.Sleep(100);
             serialno = serialPort1.ReadExisting();
