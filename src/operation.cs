@@ -73,8 +73,7 @@ namespace ReadWriteLINKSHIP
                         if (originalnum != newnum)
                         {
                             syougou[j] = "×";
-                            Tuple<int, int> tpl = new Tuple<int, int>(j, i);
-                            sng.Add(tpl);
+                            sng.Add(new Tuple<int, int>(j, i));
                         }
                     }
                     else
@@ -84,8 +83,7 @@ namespace ReadWriteLINKSHIP
                         if (data[0][j] != data[i][j])
                         {
                             syougou[j] = "×";
-                            Tuple<int, int> tpl = new Tuple<int, int>(j, i);
-                            sng.Add(tpl);
+                            sng.Add(new Tuple<int, int>(j, i));
                         }
                     }
                 }
