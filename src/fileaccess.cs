@@ -42,7 +42,6 @@ namespace ReadWriteLINKSHIP
                 TextFieldType = FieldType.Delimited
             };
             initParser.SetDelimiters(",");
-            int i = 0;
             while (!initParser.EndOfData)
             {
                 string[] row = initParser.ReadFields();
@@ -52,7 +51,6 @@ namespace ReadWriteLINKSHIP
                 {
                     eidata.Add(row[3]);
                 }
-                i++;
             }
             return eidata.ToArray();
         }
@@ -126,7 +124,7 @@ namespace ReadWriteLINKSHIP
             commentParser.SetDelimiters(",");
             // Only column 0 of each row is kept, in a fixed array of ten. An eleventh row throws
             // IndexOutOfRange. Unused slots stay null.
-            string[] row = new string[10];
+            string[] row;
 
             string[] readdata = new string[10];
             int i = 0;
